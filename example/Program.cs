@@ -1,0 +1,47 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Starts the game in the console: `dotnet run --project example [LEVEL_ID] [--data DIR]`, then reads
+/// commands from standard input (see GameConsole.help).
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        int levelId = -1;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--data" && i + 1 < args.Length)
+            {
+                Application.persistentDataPath = args[++i];
+            }
+            else if (!int.TryParse(args[i], out levelId))
+            {
+                Console.WriteLine("usage: example [LEVEL_ID] [--data DIR]");
+                return 2;
+            }
+        }
+        GameConsole.registerScenes();
+        string refused = GameConsole.start(levelId);
+        if (refused != null)
+        {
+            Console.WriteLine(refused);
+            return 1;
+        }
+        Console.WriteLine(GameConsole.help);
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (Console.IsInputRedirected)
+            {
+                Console.WriteLine("> " + line);
+            }
+            if (!GameConsole.run(line))
+            {
+                break;
+            }
+        }
+        return 0;
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// How the first camera of a level is entered.
+/// </summary>
+public enum FirstCameraMode
+{
+    FlyIn,
+    Spin180
+}

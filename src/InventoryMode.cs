@@ -1,0 +1,8 @@
+/// <summary>
+/// How inventory items are used: tap to select, or drag onto the target.
+/// </summary>
+public enum InventoryMode
+{
+    SingleClick,
+    Drag
+}
