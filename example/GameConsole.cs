@@ -198,11 +198,28 @@ public static class GameConsole
             string[] slots = CameraControls.inventory.Select(item => item == null ? "-" : LevelBase.items[item.itemId]).ToArray();
             text.AppendLine("inventory: " + string.Join(" ", slots) + ", selected slot " + (CameraControls.selectedItemIndex == -1 ? "none" : (CameraControls.selectedItemIndex + 1).ToString()));
             text.AppendLine("open quests: " + (LevelBase.openQuests.Count == 0 ? "none" : string.Join(", ", LevelBase.openQuests)));
+            if (WalkthroughSystem.isPlaying())
+            {
+                Vector3 pointer = InGameUI.pointer.GetComponent<RectTransform>().position;
+                text.AppendLine("walkthrough pointer: " + pointer.x.ToString("0", CultureInfo.InvariantCulture) + " " + pointer.y.ToString("0", CultureInfo.InvariantCulture));
+            }
             if (InGameUI.note != null && InGameUI.note.gameObject.activeSelf)
             {
                 text.AppendLine("note open: " + InGameUI.note.text.text);
             }
+            if (StandInLevel.mineMark != null)
+            {
+                Transform mark = StandInLevel.mineMark.transform;
+                Mesh mesh = mark.GetComponent<MeshFilter>().sharedMesh;
+                string[] corners = mesh.vertices.Select(v => mark.TransformPoint(v))
+                    .Select(v => string.Format(CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##}, {2:0.##})", v.x + 0f, v.y + 0f, v.z + 0f)).Distinct().ToArray();
+                text.AppendLine("mine mark: " + mesh.triangles.Length / 3 + " triangles, world vertices " + string.Join(" ", corners));
+            }
         }
+        AudioSource track = AudioPlayer.soundtrackSource;
+        string[] sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(s => s != track && s.isPlaying && s.volume > 0.0f)
+            .Select(s => s.clip.name + (s.spatialBlend > 0.0f ? " at " + s.name : "")).ToArray();
+        text.AppendLine("soundtrack: " + (track != null && track.isPlaying ? track.clip.name : "stopped") + ", sounds playing: " + (sounds.Length == 0 ? "none" : string.Join(", ", sounds)));
         int[] finished = Enumerable.Range(1, PlayerSave.levelCount).Where(id => PlayerSave.current.levelFinished[id - 1] != 0).ToArray();
         string[] notes = Enumerable.Range(1, PlayerSave.levelCount).Where(id => PlayerSave.current.notesCollected[id - 1] != 0)
             .Select(id => id + ":" + PlayerSave.current.notesCollected[id - 1]).ToArray();

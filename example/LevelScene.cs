@@ -14,6 +14,9 @@ public static class LevelScene
     /// <summary>Level ids with code in CameraControls' table.</summary>
     public static readonly int[] levelIds = codeIds();
 
+    /// <summary>Set by --record / --playback: the next level scene built gets a TestRecorder (that one only).</summary>
+    public static bool addRecorder = false;
+
     private static GameObject root;
     private static List<Instance> instances;
 
@@ -43,6 +46,11 @@ public static class LevelScene
     private static void buildLevel(int levelId)
     {
         begin();
+        if (addRecorder)
+        {
+            addRecorder = false;
+            new GameObject("TestRecorder").AddComponent<TestRecorder>();
+        }
         camera("camStart", 1, new Vector3(0, 1.6f, -8));
         camera("camMine", 2, new Vector3(-20, 1.6f, 1));
         camera("camAim", 3, new Vector3(0, 1.6f, 32));
@@ -74,6 +82,17 @@ public static class LevelScene
         solid("mine.pipeA2", 2, new Vector3(-1, 1, 0), new Vector3(0.9f, 0.3f, 0.3f), "PPipe");
         solid("mine.pipeB1", 2, new Vector3(1, 1, 0), new Vector3(0.9f, 0.3f, 0.3f), "PPipe");
         solid("mine.pipeB2", 2, new Vector3(2, 1, 0), new Vector3(0.9f, 0.3f, 0.3f), "PPipe");
+        // The mine's floor, a DecalTarget 4 x 4 at ground level (x -22..-18, z 8..12), wound clockwise
+        // seen from above as GeometryDecal needs; the level marks it once the mine is solved.
+        GameObject floor = place(new GameObject(), "mineFloor", new Vector3(-20, 0, 10), Quaternion.identity, Vector3.one);
+        Mesh floorMesh = new Mesh();
+        floorMesh.vertices = new[] { new Vector3(-2, 0, -2), new Vector3(-2, 0, 2), new Vector3(2, 0, 2), new Vector3(2, 0, -2) };
+        floorMesh.normals = new[] { Vector3.up, Vector3.up, Vector3.up, Vector3.up };
+        floorMesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+        floor.AddComponent<MeshFilter>().sharedMesh = floorMesh;
+        floor.AddComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+        floor.AddComponent<DecalTarget>();
+        floor.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("PFloor");
 
         // Aim, seen from 8 units: rotator 1 aims down (its -X), rotator 2 up; capsule 1 is above
         // rotator 1, capsule 2 below rotator 2, so each rotator needs half a turn.

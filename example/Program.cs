@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Starts the game in the console: `dotnet run --project example [LEVEL_ID] [--data DIR]`, then reads
+/// Starts the game in the console: `dotnet run --project example [LEVEL_ID] [--data DIR] [--record FILE | --playback FILE]`, then reads
 /// commands from standard input (see GameConsole.help).
 /// </summary>
 public static class Program
@@ -16,9 +16,16 @@ public static class Program
             {
                 Application.persistentDataPath = args[++i];
             }
+            else if ((args[i] == "--record" || args[i] == "--playback") && i + 1 < args.Length)
+            {
+                // The started level's scene gets the recorder (TestRecorder: the file is written or played back).
+                if (args[i] == "--record") TestRecorder.recordFile = args[++i];
+                else TestRecorder.playbackFile = args[++i];
+                LevelScene.addRecorder = true;
+            }
             else if (!int.TryParse(args[i], out levelId))
             {
-                Console.WriteLine("usage: example [LEVEL_ID] [--data DIR]");
+                Console.WriteLine("usage: example [LEVEL_ID] [--data DIR] [--record FILE | --playback FILE]");
                 return 2;
             }
         }

@@ -983,6 +983,7 @@ public class CameraControls : MonoBehaviour
     /// </summary>
     public static bool takeItem<T>(T itemEnum, bool disableSceneItem = true, bool playTakeSound = true) where T: IConvertible
     {
+        hintHintTimestamp = LevelTime.time;
         int firstEmptySlot = System.Array.IndexOf(inventory, null);
         int itemId = Convert.ToInt32(itemEnum);
         if (firstEmptySlot == -1)

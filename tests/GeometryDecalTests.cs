@@ -76,4 +76,14 @@ public class GeometryDecalTests
         EngineLoop.frame(0.02f);
         near(new Vector3(0, 0, 0.5f), filter.sharedMesh.bounds.max);
     }
+
+    // The example level: a scaled decal spawned under a parent over a target away from the origin.
+    [Fact]
+    public void SolvingTheExampleMineMarksThePartOfTheFloorItCovers()
+    {
+        Play.start();
+        Assert.DoesNotContain("mine mark", GameConsole.state());
+        Play.run("tap areaMine", "wait 2", "tap button2", "tap button3", "wait 1");
+        Assert.Contains("mine mark: 2 triangles, world vertices (-19, 0, 8.5) (-19, 0, 10.5) (-18, 0, 8.5) (-18, 0, 10.5)", GameConsole.state());
+    }
 }

@@ -19,6 +19,8 @@ public class StandInLevel
     public static AimPuzzle aim;
     public static AdjacentCubesPuzzle cubes;
     public static bool keyUsed;
+    /// <summary>The decal marking the mine's floor once the mine is solved (null before).</summary>
+    public static GameObject mineMark;
     private static Element[] areas;
     private static Element[] areaCameras;
     private static Element key;
@@ -37,6 +39,7 @@ public class StandInLevel
     public static void init()
     {
         keyUsed = false;
+        mineMark = null;
         Element camStart = register("camStart");
         camStart.cameraType = CameraType.LookX100;
         areaCameras = new Element[] { register("camMine"), register("camAim"), register("camCubes") };
@@ -69,6 +72,8 @@ public class StandInLevel
             CameraControls.setElementAxis(rotator, Vector3.forward);
         }
         aim = new AimPuzzle(rotators, new Element[] { register("aim.capsule1"), register("aim.capsule2") }, new int[] { 1, 1 });
+        // Rotator 1 slides with a sound (CameraControls fades it in while it turns, out after).
+        rotators[0].soundSlide = new Sound(Resources.Load<AudioClip>("rotatorSlide"), false, 1.0f, 30.0f, 0.8f);
 
         // Cubes: a 2x3 grid 1.5 apart (the cells are also the tap targets), three cubes, a dial each.
         Element[,] cells = new Element[2, 3];
@@ -92,6 +97,8 @@ public class StandInLevel
         LevelBase.itemObjects = new Element[] { key };
         LevelBase.itemAltObjects = new Element[] { key };
         LevelBase.openQuests = new List<string> { "mine", "aim", "cubes", "key" };
+        // The camera's move between the start and the mine cameras (either way) has a sound.
+        LevelBase.movementSounds = new CameraPairSound[] { new CameraPairSound(camStart, areaCameras[0], new Sound(Resources.Load<AudioClip>("cameraMove"), true, 1.0f, 50.0f, 0.7f)) };
         CameraControls.pushCamera(camStart);
     }
 
@@ -122,6 +129,13 @@ public class StandInLevel
         aim.process(type);
         cubes.process(type);
         closeQuest("mine", mine.solved);
+        if (mine.solved && mineMark == null)
+        {
+            // A 2 x 2 mark projected straight down, half over the floor's edge at x -18: it covers
+            // x -19..-18, z 8.5..10.5 of the floor.
+            Transform floor = GameObject.Find("mineFloor").transform;
+            mineMark = GeometryDecal.spawnDecal(new Vector3(-18, 0, 9.5f), Quaternion.Euler(90, 0, 0), new Vector3(2, 1, 2), Resources.Load<Material>("PMark"), floor);
+        }
         closeQuest("aim", aim.solved);
         closeQuest("cubes", cubes.solved);
         closeQuest("key", keyUsed);

@@ -1,0 +1,107 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The example level played through its scenes and the frame loop with typed commands.</summary>
+public class LevelFlowTests
+{
+    /// <summary>Solves mine, aim and cubes from camStart and comes back to it.</summary>
+    private static readonly string[] puzzles = {
+        "tap areaMine", "wait 2", "tap button2", "tap button3", "wait 1", "tap back", "wait 2",
+        "tap areaAim", "wait 2", "tap rotator1", "tap rotator1", "tap rotator2", "tap rotator2", "wait 2", "tap back", "wait 2",
+        "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell01", "wait 2", "tap back", "wait 2"
+    };
+
+    private static Element element(string name)
+    {
+        return Array.Find(CameraControls.elements, e => e != null && e.name == name);
+    }
+
+    private static CameraControls.EscapeCamera top()
+    {
+        return CameraControls.cameraStack[CameraControls.cameraStack.Count - 1];
+    }
+
+    [Fact]
+    public void areasPushCamerasBackPopsToTheLockDragTurnsAndTapsStayInTheCameraGroup()
+    {
+        Play.start();
+        Element button2 = element("mine.button2");
+        // Turned to its limit the start camera sees the mine, but button2 (group 2) is not in its group 1.
+        Play.run("drag 360 640 700 640");
+        Assert.Equal(-50.0f, top().axisX);
+        Assert.NotNull(GameConsole.locate("button2"));
+        Play.run("tap button2");
+        Assert.Equal(0.0f, button2.target);
+        Play.run("tap back", "wait 2");
+        Assert.Equal(0.0f, top().axisX);
+        Assert.Single(CameraControls.cameraStack);
+
+        Play.run("tap areaMine", "wait 2", "tap button2");
+        Assert.Equal("camMine", CameraControls.getCurrentCamera().name);
+        Assert.Equal(2, CameraControls.cameraStack.Count);
+        Assert.Equal(1.0f, button2.target);
+        Play.run("tap back", "wait 2", "tap back", "wait 2");
+        Assert.Equal("camStart", CameraControls.getCurrentCamera().name);
+        Assert.Single(CameraControls.cameraStack);
+    }
+
+    [Fact]
+    public void noteJarItemAndFinishLoadTheNextChapterLevelThroughAds()
+    {
+        Play.start();
+        Play.run("tap note1", "wait 2");
+        Assert.True(InGameUI.note.gameObject.activeSelf);
+        Assert.StartsWith("The lamps only light", InGameUI.note.text.text);
+        Assert.Equal(1, PlayerSave.current.notesCollected[0]);
+        Play.run("tap note");
+        Assert.False(InGameUI.note.gameObject.activeSelf);
+
+        Play.run("tap jar", "wait 1");
+        Assert.False(element("jar").usable);
+        Assert.Equal(1, PlayerSave.current.allBreakablesOnLevel[0]);
+        float lidStamp = element("jar.lid").stamp;
+        Play.run("tap jar");
+        Assert.Equal(lidStamp, element("jar.lid").stamp);
+
+        // The pedestal forwards ("fw") to the key, which goes to the first slot.
+        Play.run("tap pedestal");
+        Assert.Equal((int)StandInLevel.Items.Key, CameraControls.inventory[0].itemId);
+        Play.run(puzzles);
+        Play.run("tap slot1");
+        Assert.Equal(0, CameraControls.selectedItemIndex);
+        int ads = Ads.Advertisement.shownCount;
+        Play.run("tap door");
+        Assert.Null(CameraControls.inventory[0]);
+        Assert.Equal(1, PlayerSave.current.levelFinished[0]);
+        Assert.Equal("camPortal", CameraControls.getCurrentCamera().name);
+
+        Play.run("wait 1");
+        Assert.Equal(new[] { "Level1", "GameUI" }, EngineLoop.loadedScenes);
+        Play.run("wait 1.5");
+        Assert.Equal(new[] { "Level2", "GameUI" }, EngineLoop.loadedScenes);
+        Assert.Equal(2, CameraControls.levelContainer.levelId);
+        Assert.Equal(ads + 1, Ads.Advertisement.shownCount);
+    }
+
+    [Fact]
+    public void sixthLevelUnpaidEndsInMainMenuWhereTheSecretHoldLoadsLevel102()
+    {
+        Billing.Store.setPurchased(Products.fullGame, false);
+        Play.start(6);
+        Play.run("tap pedestal");
+        Play.run(puzzles);
+        Play.run("tap slot1", "tap door", "wait 3");
+        Assert.Equal(1, PlayerSave.current.levelFinished[5]);
+        Assert.Equal(new[] { "MainMenu" }, EngineLoop.loadedScenes);
+
+        foreach (int levelId in Menu.levelMapping[2])
+        {
+            PlayerSave.current.levelFinished[levelId - 1] = 1;
+        }
+        Play.run("hold secret 8.2", "wait 1");
+        Assert.Equal(102, CameraControls.levelContainer.levelId);
+        Assert.Equal("cam360", CameraControls.getCurrentCamera().name);
+        Assert.Equal(CameraType.LookX360, CameraControls.getCurrentCamera().cameraType);
+    }
+}

@@ -1,0 +1,70 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SoundTests
+{
+    /// <summary>Whether an audible source plays clip.</summary>
+    static bool playing(string clip)
+    {
+        return Object.FindObjectsOfType<AudioSource>().Any(s => s.isPlaying && s.volume > 0.0f && s.clip.name == clip);
+    }
+
+    [Fact]
+    public void takingAnItemPlaysItsPickupSound()
+    {
+        Play.start();
+        Assert.False(playing("itemPickup"));
+        Play.run("tap key");
+        Assert.True(playing("itemPickup"));
+    }
+
+    [Fact]
+    public void slideSoundFadesInWhileItsElementMovesAndOutAfter()
+    {
+        Play.start();
+        Play.run("tap areaAim", "wait 2");
+        Sound slide = CameraControls.elements.First(e => e.name == "aim.rotator1").soundSlide;
+        Assert.False(slide.isPlaying());
+        Play.run("tap rotator1");
+        Assert.True(slide.isPlaying());
+        Assert.Equal(0.8f, slide.source.volume);
+        Play.run("wait 1");
+        Assert.Equal(0.0f, slide.source.volume);
+    }
+
+    [Fact]
+    public void cameraPairSoundPlaysOnItsMoveEitherWayAndNotOnAnother()
+    {
+        Play.start();
+        Sound move = LevelBase.movementSounds[0].sound;
+        Play.run("tap areaMine");
+        Assert.True(move.isPlaying() && move.source.volume > 0.0f);
+        Play.run("wait 2");
+        Assert.False(move.isPlaying());
+        Play.run("tap back");
+        Assert.True(move.isPlaying());
+        Play.run("wait 2", "tap areaAim");
+        Assert.False(move.isPlaying());
+    }
+
+    [Fact]
+    public void finishLevelStopsTheSoundtrackAndTheNextLevelStartsIt()
+    {
+        Play.start();
+        Assert.True(AudioPlayer.soundtrackSource.isPlaying);
+        Play.run("tap areaMine", "wait 2", "tap button2", "tap button3", "wait 1", "tap back", "wait 2",
+            "tap areaAim", "wait 2", "tap rotator1", "tap rotator1", "tap rotator2", "tap rotator2", "wait 2", "tap back", "wait 2",
+            "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell01", "wait 2", "tap back", "wait 2",
+            "tap key", "tap slot1");
+        // Tap the door early in a track, so a soundtrack left on would still be playing after the tap.
+        while (AudioPlayer.soundtrackSource.time > 0.1f) GameConsole.frames(1);
+        Play.run("tap door");
+        Assert.Empty(LevelBase.openQuests);
+        Assert.False(AudioPlayer.soundtrackSource.isPlaying);
+        Assert.True(playing("portalEnter"));
+        Play.run("wait 3");
+        Assert.Equal(2, CameraControls.levelContainer.levelId);
+        Assert.True(AudioPlayer.soundtrackSource.isPlaying);
+    }
+}
