@@ -60,6 +60,9 @@ public static class LevelScene
         area("areaAim", new Vector3(0, 3.6f, 0));
         area("areaCubes", new Vector3(2.5f, 1.6f, 0));
         solid("note1", 1, new Vector3(0, 0.6f, -4), new Vector3(0.5f, 0.35f, 0.02f), "PNote");
+        // Notes 2 and 3 up left and right of the door, clear of the areas, the jar's flying lid and the UI.
+        solid("note2", 1, new Vector3(-0.9f, 2, -4), new Vector3(0.5f, 0.35f, 0.02f), "PNote");
+        solid("note3", 1, new Vector3(0.9f, 2, -4), new Vector3(0.5f, 0.35f, 0.02f), "PNote");
         solid("jar", 1, new Vector3(1.2f, 0.4f, -3), new Vector3(0.6f, 0.8f, 0.6f), "PJar").tags = new Tag[] { new Tag { name = "break" } };
         keyframes(solid("jar.lid", 0, new Vector3(0, 0.6f, 0), new Vector3(1.1f, 0.25f, 1.1f), "PJar"), new Vector3(0, 3, 0), Quaternion.Euler(0, 0, 70));
         solid("pedestal", 1, new Vector3(-1.2f, 0.3f, -3), new Vector3(0.6f, 0.6f, 0.6f), "PStone").tags = new Tag[] { new Tag { name = "fw", properties = new string[] { "key" } } };

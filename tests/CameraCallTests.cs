@@ -72,7 +72,7 @@ public class CameraCallTests
         Play.start();
         CameraControls.FakeFocusAllObjects();
         GameConsole.frames(1);
-        Assert.Equal(new[] { "Sphere", "Sphere", "Sphere", "door(Clone)", "jar(Clone)", "key(Clone)", "note1(Clone)", "pedestal(Clone)" }, marked());
+        Assert.Equal(new[] { "Sphere", "Sphere", "Sphere", "door(Clone)", "jar(Clone)", "key(Clone)", "note1(Clone)", "note2(Clone)", "note3(Clone)", "pedestal(Clone)" }, marked());
         Play.run("tap areaMine", "wait 2");
         CameraControls.FakeFocusAllObjects();
         GameConsole.frames(1);

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -49,6 +50,8 @@ public class LevelFlowTests
     [Fact]
     public void noteJarItemAndFinishLoadTheNextChapterLevelThroughAds()
     {
+        // Game services started afresh (signed in), so achievements reach the service.
+        typeof(GameServices).GetField("inited", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Play.start();
         Play.run("tap note1", "wait 2");
         Assert.True(InGameUI.note.gameObject.activeSelf);
@@ -56,6 +59,13 @@ public class LevelFlowTests
         Assert.Equal(1, PlayerSave.current.notesCollected[0]);
         Play.run("tap note");
         Assert.False(InGameUI.note.gameObject.activeSelf);
+        // Only the third note has a footer and reports its achievement.
+        Assert.Contains("achievements: none", GameConsole.state());
+        Play.run("tap note3", "wait 2");
+        Assert.Equal("41.7N 13.3E", InGameUI.note.footer.text);
+        Assert.Equal(1 | 4, PlayerSave.current.notesCollected[0]);
+        Assert.Contains("achievements: ACHIEVEMENT_ID_THIRD_NOTE", GameConsole.state());
+        Play.run("tap note");
 
         Play.run("tap jar", "wait 1");
         Assert.False(element("jar").usable);

@@ -40,7 +40,8 @@ public class SaveTests
     static double cloudTime()
     {
         double time = -1;
-        PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution("Faraway.save", DataSource.ReadCacheOrNetwork,
+        string name = Path.GetFileName(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "PlayGames"), "*.save").Single());
+        PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution(name, DataSource.ReadCacheOrNetwork,
             ConflictResolutionStrategy.UseLongestPlaytime, (status, game) => time = game.TotalTimePlayed.TotalSeconds);
         return time;
     }
@@ -88,10 +89,10 @@ public class SaveTests
     public void saveOfAnotherVersionOrElementCountIsRefused()
     {
         string data = Directory.CreateTempSubdirectory().FullName;
-        string file = Path.Combine(data, "Faraway-LevelId1.save");
         Play.start(1, data);
         string fresh = snap();
         Play.run("tap pedestal", "tap areaMine", "wait 2", "tap button2", "wait 1", "key U");
+        string file = Directory.GetFiles(data, "*LevelId1.save").Single();
         byte[] bytes = File.ReadAllBytes(file);
         bytes[0]++;
         File.WriteAllBytes(file, bytes);

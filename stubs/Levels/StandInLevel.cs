@@ -46,6 +46,8 @@ public class StandInLevel
         portalCamera = register("camPortal");
         areas = new Element[] { register("areaMine"), register("areaAim"), register("areaCubes") };
         register("note1");
+        register("note2");
+        register("note3");
         register("jar");
         register("jar.lid");
         register("pedestal");
