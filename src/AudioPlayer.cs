@@ -98,7 +98,5 @@ public static class AudioPlayer
         source.volume = sound.volume;
         source.loop = sound.loop;
         source.spatialBlend = spatialBlend;
-        source.minDistance = sound.minDistance;
-        source.maxDistance = sound.maxDistance;
     }
 }

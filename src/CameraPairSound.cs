@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// The sound played while the camera moves between camera1 and camera2 (either way). The
 /// constructor gives the sound a silent source on camera1; CameraControls fades it in and out and

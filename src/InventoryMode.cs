@@ -1,8 +1,7 @@
 /// <summary>
-/// How inventory items are used: tap to select, or drag onto the target.
+/// How inventory items are used: tap to select.
 /// </summary>
 public enum InventoryMode
 {
-    SingleClick,
-    Drag
+    SingleClick
 }

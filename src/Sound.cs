@@ -9,8 +9,6 @@ public class Sound
     public AudioClip clip;
     public float volume = 1.0f;
     public bool loop = false;
-    public float minDistance = 1.0f;
-    public float maxDistance = 500.0f;
     public AudioSource source = null;
     public int clipIndex = -1;
 
@@ -20,13 +18,11 @@ public class Sound
         this.volume = volume;
     }
 
-    /// <summary>minDistance/maxDistance are the 3D rolloff range: full volume within minDistance.</summary>
+    /// <summary>minDistance/maxDistance (the 3D rolloff range) are not kept: nothing reads them.</summary>
     public Sound(AudioClip clip, bool loop, float minDistance, float maxDistance, float volume)
     {
         this.clip = clip;
         this.loop = loop;
-        this.minDistance = minDistance;
-        this.maxDistance = maxDistance;
         this.volume = volume;
     }
 

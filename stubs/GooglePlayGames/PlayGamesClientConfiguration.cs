@@ -26,7 +26,6 @@ namespace GooglePlayGames.BasicApi
     /// <summary>Where an opened saved game is read from (the stand-in always reads its file).</summary>
     public enum DataSource
     {
-        ReadCacheOrNetwork,
-        ReadNetworkOnly
+        ReadCacheOrNetwork
     }
 }

@@ -13,11 +13,10 @@ namespace GooglePlayGames.BasicApi.SavedGame
     }
 
     /// <summary>How a commit over a saved game that changed since it was opened is settled: the longer
-    /// play time, or the newest commit.</summary>
+    /// play time is kept.</summary>
     public enum ConflictResolutionStrategy
     {
-        UseLongestPlaytime,
-        UseMostRecentlySaved
+        UseLongestPlaytime
     }
 
     public interface ISavedGameMetadata
@@ -68,7 +67,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
         public long version;
         public string description = "";
         public byte[] data = new byte[0];
-        public ConflictResolutionStrategy strategy;
         public TimeSpan TotalTimePlayed { get; set; }
     }
 
@@ -109,9 +107,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
                 callback(SavedGameRequestStatus.AuthenticationError, null);
                 return;
             }
-            SavedGameMetadata game = load(filename);
-            game.strategy = resolutionStrategy;
-            callback(SavedGameRequestStatus.Success, game);
+            callback(SavedGameRequestStatus.Success, load(filename));
         }
 
         public void ReadBinaryData(ISavedGameMetadata metadata, Action<SavedGameRequestStatus, byte[]> completedCallback)
@@ -125,8 +121,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
         }
 
         /// <summary>
-        /// Writes the data. When the stored game was committed since this one was opened and the
-        /// strategy is UseLongestPlaytime, the one with the longer play time is kept.
+        /// Writes the data. When the stored game was committed since this one was opened, the one with
+        /// the longer play time is kept (UseLongestPlaytime, the only strategy).
         /// </summary>
         public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
@@ -145,8 +141,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
                 description = updateForMetadata.description ?? opened.description,
                 data = updatedBinaryData
             };
-            if (stored.version != opened.version && opened.strategy == ConflictResolutionStrategy.UseLongestPlaytime
-                && stored.TotalTimePlayed > game.TotalTimePlayed)
+            if (stored.version != opened.version && stored.TotalTimePlayed > game.TotalTimePlayed)
             {
                 callback(SavedGameRequestStatus.Success, stored);
                 return;

@@ -4,7 +4,7 @@ namespace UnityEngine
     /// <summary>A sound asset; placeholder clips last 1 second.</summary>
     public class AudioClip : Object
     {
-        public float length { get; internal set; } = 1.0f;
+        public float length { get; } = 1.0f;
     }
 
     /// <summary>Plays a clip: keeps play state and time; a non-loop source stops after its clip's length.</summary>
@@ -14,10 +14,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1.0f;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public float pitch { get; set; } = 1.0f;
         public float spatialBlend { get; set; }
-        public float minDistance { get; set; } = 1.0f;
-        public float maxDistance { get; set; } = 500.0f;
         public bool isPlaying { get; private set; }
         /// <summary>Playback position in seconds.</summary>
         public float time { get; set; }

@@ -7,8 +7,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60.0f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000.0f;
+        private const float nearClipPlane = 0.3f;
         /// <summary>Viewport rect in screen fractions.</summary>
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
 

@@ -6,11 +6,6 @@ namespace UnityEngine
     /// <summary>A shape that Physics queries can hit.</summary>
     public abstract class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        /// <summary>World-space axis-aligned box around the collider.</summary>
-        public abstract Bounds bounds { get; }
-
         /// <summary>First contact of a sphere of this radius (0: a ray) moving from origin along the unit
         /// direction. Origins already inside give no ray hit, and a sphere-cast hit at distance 0.</summary>
         internal abstract bool cast(Vector3 origin, Vector3 dir, float radius, out RaycastHit hit);
@@ -28,31 +23,19 @@ namespace UnityEngine
         }
 
         internal static Vector3 abs(Vector3 v) { return new Vector3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z)); }
-        internal static Vector3 mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
     }
 
-    /// <summary>An oriented box: center and size in the transform's local space.</summary>
+    /// <summary>An oriented box: size in the transform's local space, centred on its origin.</summary>
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
         public Vector3 size { get; set; } = Vector3.one;
 
         // World centre, rotation and half extents.
         private void frame(out Vector3 c, out Quaternion r, out Vector3 h)
         {
-            c = transform.localToWorldMatrix.MultiplyPoint3x4(center);
+            c = transform.localToWorldMatrix.MultiplyPoint3x4(Vector3.zero);
             r = transform.rotation;
-            h = abs(mul(transform.lossyScale, size)) * 0.5f;
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                frame(out Vector3 c, out Quaternion r, out Vector3 h);
-                Vector3 e = abs(r * new Vector3(h.x, 0, 0)) + abs(r * new Vector3(0, h.y, 0)) + abs(r * new Vector3(0, 0, h.z));
-                return new Bounds(c, e * 2.0f);
-            }
+            h = abs(Vector3.Scale(transform.lossyScale, size)) * 0.5f;
         }
 
         private static float boxDistance(Vector3 p, Vector3 h)
@@ -131,26 +114,14 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A sphere: center in local space; radius scaled by the largest scale axis.</summary>
+    /// <summary>The primitive sphere's collider: radius 0.5 about the origin, scaled by the largest scale axis.</summary>
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-
         private void frame(out Vector3 c, out float rad)
         {
             Vector3 s = abs(transform.lossyScale);
-            c = transform.localToWorldMatrix.MultiplyPoint3x4(center);
-            rad = radius * Math.Max(s.x, Math.Max(s.y, s.z));
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                frame(out Vector3 c, out float rad);
-                return new Bounds(c, Vector3.one * (rad * 2.0f));
-            }
+            c = transform.localToWorldMatrix.MultiplyPoint3x4(Vector3.zero);
+            rad = 0.5f * Math.Max(s.x, Math.Max(s.y, s.z));
         }
 
         internal override float distanceTo(Vector3 p)

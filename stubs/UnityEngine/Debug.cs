@@ -11,8 +11,8 @@ namespace UnityEngine
         public static void LogError(object message) { Console.WriteLine("Error: " + text(message)); }
 
         /// <summary>Draws a line in the editor's scene view: nothing in the stand-in.</summary>
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0.0f, bool depthTest = true) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0.0f, bool depthTest = true) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0.0f) { }
 
         static string text(object message) { return message == null ? "Null" : message.ToString(); }
     }

@@ -29,7 +29,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public float distance { get; set; }
     }
 
     /// <summary>Finds the UI under the pointer and sends pointer events to it.</summary>

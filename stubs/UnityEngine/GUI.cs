@@ -15,7 +15,6 @@ namespace UnityEngine
     public class GUISkin
     {
         public GUIStyle label { get; set; } = new GUIStyle();
-        public GUIStyle button { get; set; } = new GUIStyle();
     }
 
     public class GUIStyle
@@ -23,7 +22,7 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { MiddleCenter = 4 }
 
     /// <summary>The GUI event being processed; the loop sets a fresh Repaint event before each OnGUI call.</summary>
     public class Event
@@ -37,5 +36,5 @@ namespace UnityEngine
         public void Use() { type = EventType.Used; }
     }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseUp = 1, Repaint = 7, Used = 12 }
 }

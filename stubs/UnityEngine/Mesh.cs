@@ -95,7 +95,6 @@ namespace UnityEngine
                 }
                 return ownMesh;
             }
-            set { ownMesh = value; sharedMesh = value; }
         }
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
             set { if (this is Component c) c.gameObject.name = value; else objectName = value; }
         }
 
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
-
         static bool alive(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
         public static implicit operator bool(Object o) { return alive(o); }
         public static bool operator ==(Object a, Object b)
@@ -35,15 +33,11 @@ namespace UnityEngine
         public static void DestroyObject(Object obj) { Destroy(obj); }
 
         public static Object Instantiate(Object original) { return cloneObject(original, null, true); }
-        public static Object Instantiate(Object original, Transform parent) { return cloneObject(original, parent, false); }
         public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return cloneObject(original, parent, instantiateInWorldSpace); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return cloneObject(original, null, false, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return cloneObject(original, parent, false, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent, false); }
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Instantiate((Object)original, parent, instantiateInWorldSpace); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Instantiate((Object)original, position, rotation, parent); }
 
         /// <summary>Components of type T on GameObjects active in the hierarchy, in depth-first hierarchy order.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object

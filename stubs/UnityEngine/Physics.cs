@@ -1,10 +1,10 @@
-// Stand-in for the engine: physics queries against the enabled colliders of active objects.
+// Stand-in for the engine: physics queries against the colliders of active objects.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Whether queries hit trigger colliders (UseGlobal: they do).</summary>
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    /// <summary>Whether queries hit trigger colliders (the stand-in has no triggers: no effect).</summary>
+    public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
 
     /// <summary>One query hit.</summary>
     public struct RaycastHit
@@ -13,7 +13,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     /// <summary>Ray casts, sphere casts and overlaps against box and sphere colliders, with layer masks.</summary>
@@ -21,23 +20,21 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
-        private static IEnumerable<Collider> candidates(int layerMask, QueryTriggerInteraction query)
+        private static IEnumerable<Collider> candidates(int layerMask)
         {
             foreach (Collider collider in Object.FindObjectsOfType<Collider>())
             {
-                if (collider.enabled && (layerMask & (1 << collider.gameObject.layer)) != 0
-                    && !(collider.isTrigger && query == QueryTriggerInteraction.Ignore))
+                if ((layerMask & (1 << collider.gameObject.layer)) != 0)
                     yield return collider;
             }
         }
 
-        private static List<RaycastHit> castAll(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction query)
+        private static List<RaycastHit> castAll(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
             Vector3 dir = direction.normalized;
-            foreach (Collider collider in candidates(layerMask, query))
+            foreach (Collider collider in candidates(layerMask))
             {
                 if (collider.cast(origin, dir, radius, out RaycastHit hit) && hit.distance <= maxDistance)
                     hits.Add(hit);
@@ -65,7 +62,7 @@ namespace UnityEngine
         /// <summary>Nearest hit along the ray from origin.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return nearest(castAll(origin, direction, 0, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+            return nearest(castAll(origin, direction, 0, maxDistance, layerMask), out hitInfo);
         }
 
         /// <summary>Nearest hit along the ray.</summary>
@@ -77,20 +74,20 @@ namespace UnityEngine
         /// <summary>Every hit along the ray (unordered), up to the array's length; returns the count.</summary>
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return fill(castAll(ray.origin, ray.direction, 0, maxDistance, layerMask, queryTriggerInteraction), results);
+            return fill(castAll(ray.origin, ray.direction, 0, maxDistance, layerMask), results);
         }
 
         /// <summary>Every collider a sphere swept along the ray touches, up to the array's length.</summary>
         public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            return fill(castAll(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction), results);
+            return fill(castAll(ray.origin, ray.direction, radius, maxDistance, layerMask), results);
         }
 
         /// <summary>Colliders touching or inside the sphere.</summary>
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static Collider[] OverlapSphere(Vector3 position, float radius)
         {
             List<Collider> found = new List<Collider>();
-            foreach (Collider collider in candidates(layerMask, queryTriggerInteraction))
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
             {
                 if (collider.distanceTo(position) <= radius) found.Add(collider);
             }

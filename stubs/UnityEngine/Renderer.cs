@@ -32,7 +32,6 @@ namespace UnityEngine
     {
         private Material ownMaterial;
 
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
         /// <summary>This renderer's own material: a copy of sharedMaterial on first read, which then becomes

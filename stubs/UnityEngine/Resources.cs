@@ -29,8 +29,6 @@ namespace UnityEngine
     /// <summary>A text or binary data file.</summary>
     public class TextAsset : Object
     {
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] data) { bytes = data; }
 
         public byte[] bytes { get; }

@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal SceneData data;
-        public string name { get { return data?.name; } }
         public bool IsValid() { return data != null; }
     }
 
@@ -34,7 +33,5 @@ namespace UnityEngine.SceneManagement
             foreach (SceneData s in EngineLoop.pendingLoads) if (s.name == name) return new Scene { data = s };
             return new Scene();
         }
-
-        public static Scene GetActiveScene() { return new Scene { data = EngineLoop.activeScene }; }
     }
 }

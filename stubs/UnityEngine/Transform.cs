@@ -9,8 +9,6 @@ namespace UnityEngine
         internal Transform parentRef;
         internal List<Transform> children = new List<Transform>();
 
-        public Transform() { }
-
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
@@ -29,11 +27,6 @@ namespace UnityEngine
         {
             get { return rotation.eulerAngles; }
             set { rotation = Quaternion.Euler(value); }
-        }
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
         /// <summary>The world scale (the product of the local scales up the hierarchy).</summary>
         public Vector3 lossyScale { get { return parentRef == null ? localScale : Vector3.Scale(parentRef.lossyScale, localScale); } }
@@ -62,7 +55,6 @@ namespace UnityEngine
             if (parentRef != null) point = parentRef.InverseTransformPoint(point);
             return divide(Quaternion.Inverse(localRotation) * (point - localPosition), localScale);
         }
-        public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
         public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
         /// <summary>The parent; setting it keeps the world pose (SetParent(value, true)).</summary>

@@ -11,14 +11,10 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
     }
 
-    /// <summary>Shows a sprite; overrideSprite, when set, is shown instead.</summary>
+    /// <summary>Shows a sprite: overrideSprite.</summary>
     public class Image : Graphic
     {
-        private Sprite shownSprite;
-
-        public Sprite sprite { get; set; }
-        /// <summary>Reads as the sprite shown: the override, or sprite when none.</summary>
-        public Sprite overrideSprite { get { return shownSprite != null ? shownSprite : sprite; } set { shownSprite = value; } }
+        public Sprite overrideSprite { get; set; }
     }
 
     /// <summary>A text label.</summary>

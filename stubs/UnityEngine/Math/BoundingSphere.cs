@@ -1,12 +1,11 @@
-// Stand-in for the engine's BoundingSphere (UnityEngine.BoundingSphere): a position and a radius.
+// Stand-in for the engine's BoundingSphere (UnityEngine.BoundingSphere): the game reads only its radius.
 namespace UnityEngine
 {
-    /// <summary>A sphere given by its centre and radius.</summary>
+    /// <summary>A sphere's radius (its centre is not kept: nothing reads it).</summary>
     public struct BoundingSphere
     {
-        public Vector3 position;
         public float radius;
 
-        public BoundingSphere(Vector3 pos, float rad) { position = pos; radius = rad; }
+        public BoundingSphere(Vector3 pos, float rad) { radius = rad; }
     }
 }

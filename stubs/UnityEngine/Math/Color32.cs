@@ -1,6 +1,4 @@
-// Stand-in for the engine's Color32 (UnityEngine.Color32): RGBA bytes, convertible to and from Color.
-using System.Globalization;
-
+// Stand-in for the engine's Color32 (UnityEngine.Color32): RGBA bytes, convertible to Color.
 namespace UnityEngine
 {
     /// <summary>A colour with public byte fields r, g, b, a.</summary>
@@ -14,9 +12,5 @@ namespace UnityEngine
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        private static byte ToByte(float f) => (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0}, {1}, {2}, {3})", r, g, b, a);
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public float m03, m13, m23, m33;
 
         public static Matrix4x4 zero => new Matrix4x4();
-        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         /// <summary>Element at row, column.</summary>
         public float this[int row, int column]
@@ -55,9 +54,6 @@ namespace UnityEngine
                 m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f
             };
         }
-        public static Matrix4x4 Translate(Vector3 vector) => TRS(vector, Quaternion.identity, Vector3.one);
-        public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
-        public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
 
         /// <summary>The inverse (Gauss-Jordan); a singular matrix gives zero.</summary>
         public Matrix4x4 inverse
@@ -94,16 +90,6 @@ namespace UnityEngine
                 for (int c = 0; c < 4; c++)
                     m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
             return m;
-        }
-
-        /// <summary>Transforms a point with the full projective divide.</summary>
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float w = 1f / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
-            return new Vector3(
-                (m00 * p.x + m01 * p.y + m02 * p.z + m03) * w,
-                (m10 * p.x + m11 * p.y + m12 * p.z + m13) * w,
-                (m20 * p.x + m21 * p.y + m22 * p.z + m23) * w);
         }
 
         /// <summary>Transforms a point by the affine part (no projective divide).</summary>

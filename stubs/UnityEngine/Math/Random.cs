@@ -1,20 +1,16 @@
 // Stand-in for the engine's Random (UnityEngine.Random): pseudo-random values from one shared generator.
 namespace UnityEngine
 {
-    /// <summary>Random values; InitState makes a sequence repeatable.</summary>
+    /// <summary>Random values.</summary>
     public static class Random
     {
-        private static System.Random generator = new System.Random();
-
-        public static void InitState(int seed) { generator = new System.Random(seed); }
+        private static readonly System.Random generator = new System.Random();
 
         /// <summary>A value in 0..1 (inclusive).</summary>
         public static float value => (float)generator.Next(0, 16777217) / 16777216f;
 
         /// <summary>A float in min..max (inclusive).</summary>
         public static float Range(float min, float max) => min + (max - min) * value;
-        /// <summary>An int in min..max-1 (max exclusive); min when max &lt;= min.</summary>
-        public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
 
         /// <summary>A random point inside (or on) the sphere of radius 1.</summary>
         public static Vector3 insideUnitSphere

@@ -9,10 +9,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; m_Direction = direction.normalized; }
 
         public Vector3 origin { get; set; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-        public Vector3 GetPoint(float distance) => origin + m_Direction * distance;
-
-        public override string ToString() => "Origin: " + origin + ", Dir: " + m_Direction;
+        public Vector3 direction => m_Direction;
     }
 }
