@@ -159,7 +159,7 @@ public static class GameConsole
         for (int i = 0; cameraObject != null && i < CameraControls.elementCount; i++)
         {
             Element element = CameraControls.elements[i];
-            if ((element.name == name || element.name.EndsWith("." + name)) && element.gameObject != null)
+            if ((element.name == name || element.name.EndsWith("." + name)) && element.gameObject != null && element.gameObject.activeInHierarchy)
             {
                 Vector3 screen = cameraObject.GetComponent<Camera>().WorldToScreenPoint(element.gameObject.transform.position);
                 bool inView = screen.z > 0 && screen.x >= 0 && screen.x <= Screen.width && screen.y >= 0 && screen.y <= Screen.height;

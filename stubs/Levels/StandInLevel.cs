@@ -166,6 +166,12 @@ public class StandInLevel
     public static void load(BinaryReader reader)
     {
         mine.load(reader);
+        // A mark left by a later solve goes when the loaded mine is unsolved.
+        if (!mine.solved && mineMark != null)
+        {
+            Object.Destroy(mineMark);
+            mineMark = null;
+        }
         aim.load(reader);
         cubes.load(reader);
         keyUsed = reader.ReadBoolean();
