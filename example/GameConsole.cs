@@ -45,9 +45,9 @@ public static class GameConsole
         }
         int index = Menu.getLevelIndex(levelId);
         int unlockedLevels = PlayerSave.current.areLevels6to9Unlocked() ? 9 : 6;
-        if (index >= unlockedLevels && !PlayerSave.current.gameUnlocked)
+        if ((index == -1 || index >= unlockedLevels) && !PlayerSave.current.gameUnlocked)
         {
-            return "Level " + levelId + " is locked: chapter level " + (index + 1) + " needs the full game.";
+            return "Level " + levelId + " is locked: " + (index == -1 ? "a level outside chapter 2" : "chapter level " + (index + 1)) + " needs the full game.";
         }
         SceneManager.LoadScene(Menu.levelSceneName(levelId));
         frames(1);

@@ -15,10 +15,10 @@ public class StandInLevel
     /// <summary>Item ids: indices into LevelBase.items, itemObjects and itemAltObjects.</summary>
     public enum Items { Key }
 
-    public static MinePuzzle mine;
-    public static AimPuzzle aim;
+    private static MinePuzzle mine;
+    private static AimPuzzle aim;
     public static AdjacentCubesPuzzle cubes;
-    public static bool keyUsed;
+    private static bool keyUsed;
     /// <summary>The decal marking the mine's floor once the mine is solved (null before).</summary>
     public static GameObject mineMark;
     private static Element[] areas;
