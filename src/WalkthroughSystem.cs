@@ -10,6 +10,8 @@ using UnityEngine;
 /// start; the pointer's world position, gliding to the next step's; finger a FingerState name
 /// (None hides the pointer); slots a comma list of LevelBase.itemAltObjects indices per slot (-1
 /// empty, "-" all empty); selected the highlighted slot (-1 none). The last line's time ends it.
+/// A line "cam NAME" shows the following steps from camera element NAME (the main camera is placed
+/// at its pose while they play); the pointer glides only to a next step seen from the same camera.
 /// </summary>
 public static class WalkthroughSystem
 {
@@ -22,6 +24,7 @@ public static class WalkthroughSystem
         public FingerState finger;
         public int[] items;
         public int selected;
+        public string camera;
     }
 
     private static List<Step> steps = new List<Step>();
@@ -35,6 +38,7 @@ public static class WalkthroughSystem
     public static void loadWalkthrough(int levelId, string quest)
     {
         steps.Clear();
+        string cameraName = string.Empty;
         walkthroughName = "Level" + levelId + "_" + quest;
         TextAsset asset = Resources.Load<TextAsset>("Walkthroughs/" + walkthroughName);
         if (asset == null)
@@ -50,7 +54,13 @@ public static class WalkthroughSystem
                 continue;
             }
             string[] f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (f[0] == "cam")
+            {
+                cameraName = f[1];
+                continue;
+            }
             Step step = new Step();
+            step.camera = cameraName;
             step.time = parse(f[0]);
             step.position = new Vector3(parse(f[1]), parse(f[2]), parse(f[3]));
             step.finger = (FingerState)Enum.Parse(typeof(FingerState), f[4]);
@@ -96,8 +106,10 @@ public static class WalkthroughSystem
     }
 
     /// <summary>
-    /// Advances the walkthrough by the frame time. Only the camera is used: a walkthrough left
-    /// playing by a previous level (another camera) is stopped.
+    /// Advances the walkthrough by the frame time and places the camera at the step's camera
+    /// element (CameraControls places it again each frame, so nothing is left once it stops).
+    /// Only the camera is used: a walkthrough left playing by a previous level (another camera)
+    /// is stopped.
     /// </summary>
     public static void update(Transform camera, Item[] inventory, int selectedItem, FingerState finger, Vector3 screenQuadHitPoint, bool pointerOverUI)
     {
@@ -137,8 +149,18 @@ public static class WalkthroughSystem
         }
         Step step = steps[index];
         Step next = steps[index + 1];
+        for (int i = 0; i < CameraControls.elementCount; i++)
+        {
+            if (CameraControls.elements[i].name == step.camera)
+            {
+                camera.position = CameraControls.elements[i].gameObject.transform.position;
+                camera.rotation = CameraControls.elements[i].gameObject.transform.rotation * Quaternion.Euler(0.0f, -90.0f, 0.0f);
+                break;
+            }
+        }
         float progress = next.time > step.time ? (time - step.time) / (next.time - step.time) : 1.0f;
-        CameraControls.syncWalkthroughPointer(Vector3.Lerp(step.position, next.position, progress), step.finger);
+        Vector3 target = next.camera == step.camera ? next.position : step.position;
+        CameraControls.syncWalkthroughPointer(Vector3.Lerp(step.position, target, progress), step.finger);
     }
 
     /// <summary>Nothing is drawn here; the walkthrough shows through the pointer and slots.</summary>

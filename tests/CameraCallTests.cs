@@ -119,16 +119,24 @@ public class CameraCallTests
     }
 
     [Fact]
-    public void seventhChapterLevelIsNotStartedForAnUnpaidPlayer()
+    public void paidPlayerGoesFromTheSixthChapterLevelToTheSeventhThroughAds()
     {
-        // Finishing chapter level 6 leads to MainMenu: LevelFlowTests covers that part of the rule.
-        Billing.Store.setPurchased(Products.fullGame, false);
-        Assert.NotNull(Play.start(Menu.levelMapping[2][6]));
-        Assert.Empty(EngineLoop.loadedScenes);
+        // LevelFlowTests covers the unpaid player, who ends in MainMenu.
         Billing.Store.setPurchased(Products.fullGame, true);
-        string paid = Play.start(Menu.levelMapping[2][6]);
-        Billing.Store.setPurchased(Products.fullGame, false);
-        Assert.Null(paid);
+        try
+        {
+            Play.start(6);
+            int ads = Ads.Advertisement.shownCount;
+            Play.run("tap pedestal");
+            Play.run(LevelFlowTests.puzzles);
+            Play.run("tap slot1", "tap door", "wait 3");
+            Assert.Equal(new[] { "Level7", "GameUI" }, EngineLoop.loadedScenes);
+            Assert.Equal(ads + 1, Ads.Advertisement.shownCount);
+        }
+        finally
+        {
+            Billing.Store.setPurchased(Products.fullGame, false);
+        }
     }
 
     [Fact]

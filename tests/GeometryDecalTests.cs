@@ -47,16 +47,6 @@ public class GeometryDecalTests
     }
 
     [Fact]
-    public void DecalOverTheEdgeKeepsOnlyThePartOnTheTarget()
-    {
-        load(true);
-        Mesh mesh = spawn(1);
-        near(new Vector3(-0.5f, 0, -0.5f), mesh.bounds.min);
-        near(new Vector3(0, 0, 0.5f), mesh.bounds.max);
-        Assert.All(mesh.uv, uv => Assert.InRange(uv.x, 0f, 0.5f));
-    }
-
-    [Fact]
     public void TargetWithoutDecalTargetIsIgnored()
     {
         load(false);
@@ -85,5 +75,7 @@ public class GeometryDecalTests
         Assert.DoesNotContain("mine mark", GameConsole.state());
         Play.run("tap areaMine", "wait 2", "tap button2", "tap button3", "wait 1");
         Assert.Contains("mine mark: 2 triangles, world vertices (-19, 0, 8.5) (-19, 0, 10.5) (-18, 0, 8.5) (-18, 0, 10.5)", GameConsole.state());
+        // The kept half keeps its half of the texture.
+        Assert.All(StandInLevel.mineMark.GetComponent<MeshFilter>().sharedMesh.uv, uv => Assert.InRange(uv.x, 0f, 0.5f));
     }
 }

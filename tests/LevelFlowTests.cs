@@ -7,7 +7,7 @@ using Xunit;
 public class LevelFlowTests
 {
     /// <summary>Solves mine, aim and cubes from camStart and comes back to it.</summary>
-    private static readonly string[] puzzles = {
+    internal static readonly string[] puzzles = {
         "tap areaMine", "wait 2", "tap button2", "tap button3", "wait 1", "tap back", "wait 2",
         "tap areaAim", "wait 2", "tap rotator1", "tap rotator1", "tap rotator2", "tap rotator2", "wait 2", "tap back", "wait 2",
         "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell01", "wait 2", "tap back", "wait 2"
@@ -81,10 +81,17 @@ public class LevelFlowTests
         Play.run("tap slot1");
         Assert.Equal(0, CameraControls.selectedItemIndex);
         int ads = Ads.Advertisement.shownCount;
+        // Tap the door just after a track starts, so a soundtrack left on would still be playing after the tap.
+        AudioSource track = AudioPlayer.soundtrackSource;
+        for (int i = 0; i < 60 && (!track.isPlaying || track.time > 0.1f); i++) GameConsole.frames(1);
+        Assert.True(track.isPlaying);
         Play.run("tap door");
         Assert.Null(CameraControls.inventory[0]);
+        Assert.Empty(LevelBase.openQuests);
         Assert.Equal(1, PlayerSave.current.levelFinished[0]);
         Assert.Equal("camPortal", CameraControls.getCurrentCamera().name);
+        Assert.False(track.isPlaying);
+        Assert.Contains("portalEnter", GameConsole.state());
 
         Play.run("wait 1");
         Assert.Equal(new[] { "Level1", "GameUI" }, EngineLoop.loadedScenes);
@@ -92,6 +99,7 @@ public class LevelFlowTests
         Assert.Equal(new[] { "Level2", "GameUI" }, EngineLoop.loadedScenes);
         Assert.Equal(2, CameraControls.levelContainer.levelId);
         Assert.Equal(ads + 1, Ads.Advertisement.shownCount);
+        Assert.True(AudioPlayer.soundtrackSource.isPlaying);
     }
 
     [Fact]

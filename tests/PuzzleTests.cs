@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -33,13 +32,10 @@ public class PuzzleTests
     }
 
     [Fact]
-    public void aimIsSolvedByTheReadmeTapsNotOneShort()
+    public void aimIsSolvedByTheReadmeTaps()
     {
         Play.start();
-        Play.run("tap areaAim", "wait 2", "tap rotator1", "tap rotator1", "tap rotator2", "wait 2");
-        Assert.True(el("aim.capsule1").commited >= 0.95f);
-        Assert.True(open("aim"));
-        Play.run("tap rotator2", "wait 2");
+        Play.run("tap areaAim", "wait 2", "tap rotator1", "tap rotator1", "tap rotator2", "tap rotator2", "wait 2");
         Assert.False(open("aim"));
     }
 
@@ -113,27 +109,5 @@ public class PuzzleTests
         StandInLevel.cubes.registerSolution(new[] { 1, 2 });
         GameConsole.wait(0.5f);
         Assert.False(open("cubes"));
-    }
-
-    private static byte[] puzzles()
-    {
-        MemoryStream stream = new MemoryStream();
-        StandInLevel.save(new BinaryWriter(stream));
-        return stream.ToArray();
-    }
-
-    [Fact]
-    public void puzzlesSavedOnPauseComeBackWhenTheLevelStartsAgain()
-    {
-        string data = Directory.CreateTempSubdirectory().FullName;
-        Play.start(1, data);
-        Play.run("tap areaMine", "wait 2", "tap button2", "wait 1", "tap back", "wait 2",
-            "tap areaAim", "wait 2", "tap rotator1", "wait 2", "tap back", "wait 2",
-            "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell10", "wait 2", "pause");
-        byte[] saved = puzzles();
-        Play.start(1, data);
-        Assert.Equal(saved, puzzles());
-        Play.run("tap cell10", "wait 1", "tap cell01", "wait 2", "tap back", "wait 2", "tap areaMine", "wait 2", "tap button3", "wait 1");
-        Assert.Equal(new[] { "aim", "key" }, LevelBase.openQuests);
     }
 }

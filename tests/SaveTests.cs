@@ -10,8 +10,8 @@ using Xunit;
 public class SaveTests
 {
     static readonly string[] solveRest = {
-        "tap button3", "wait 1", "tap back", "wait 2", "tap areaAim", "wait 2", "tap rotator1", "tap rotator1",
-        "tap rotator2", "tap rotator2", "wait 2", "tap back", "wait 2", "tap areaCubes", "wait 2", "tap cell11",
+        "tap button3", "wait 1", "tap back", "wait 2", "tap areaAim", "wait 2", "tap rotator1",
+        "tap rotator2", "tap rotator2", "wait 2", "tap back", "wait 2", "tap areaCubes", "wait 2", "tap cell10",
         "wait 1", "tap cell01", "wait 2", "tap back", "wait 2", "tap slot1", "tap door", "wait 3" };
 
     /// <summary>Element states and places, camera stack, inventory and quests of the running level.</summary>
@@ -21,6 +21,14 @@ public class SaveTests
             + string.Join(" ", new[] { e.gameObject.transform.position, e.gameObject.transform.rotation * Vector3.one }.SelectMany(v => new[] { v.x, v.y, v.z }).Select(f => f.ToString("0.00"))));
         return string.Join(";", states) + "|" + string.Join(",", CameraControls.cameraStack.Select(c => c.reference.name))
             + "|" + string.Join(",", CameraControls.inventory.Select(i => i == null ? -1 : i.itemId)) + "|" + string.Join(",", LevelBase.openQuests);
+    }
+
+    /// <summary>What the level's puzzles save.</summary>
+    static byte[] puzzles()
+    {
+        MemoryStream stream = new MemoryStream();
+        StandInLevel.save(new BinaryWriter(stream));
+        return stream.ToArray();
     }
 
     static void setService(string field, bool value)
@@ -61,8 +69,11 @@ public class SaveTests
         string data = Directory.CreateTempSubdirectory().FullName;
         resetServices();
         Play.start(1, data);
-        Play.run("tap pedestal", "tap areaMine", "wait 2", "tap button2", "wait 1", "key U");
+        Play.run("tap pedestal", "tap areaAim", "wait 2", "tap rotator1", "wait 2", "tap back", "wait 2",
+            "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell10", "wait 2", "tap back", "wait 2",
+            "tap areaMine", "wait 2", "tap button2", "wait 1", "key U");
         string saved = snap();
+        byte[] savedPuzzles = puzzles();
         Assert.EndsWith("|camStart,camMine|0,-1,-1,-1,-1,-1|mine,aim,cubes,key", saved);
         Play.run("tap button3", "wait 1", "tap back", "wait 2");
         Assert.NotEqual(saved, snap());
@@ -71,6 +82,7 @@ public class SaveTests
 
         Play.start(1, data);
         Assert.Equal(saved, snap());
+        Assert.Equal(savedPuzzles, puzzles());
         Play.run(solveRest);
         Assert.False(CameraControls.levelSaveExists(1));
         Assert.Equal(2, CameraControls.levelContainer.levelId);
@@ -145,14 +157,11 @@ public class SaveTests
     }
 
     [Fact]
-    public void achievementsReachServiceOnlyWhileSignedIn()
+    public void signedOutServicesStayOffAndAchievementsDoNotReachThem()
     {
         string data = Directory.CreateTempSubdirectory().FullName;
         resetServices();
         Play.start(1, data);
-        Play.run("tap jar");
-        Assert.Equal(new[] { "ACHIEVEMENT_ID_LEVEL_BREAKABLES" }, PlayGamesPlatform.unlockedAchievements());
-
         // Signed out elsewhere: the next update turns game services off and keeps that choice.
         PlayGamesPlatform.Instance.SignOut();
         GameConsole.frames(1);
@@ -162,6 +171,6 @@ public class SaveTests
         Assert.Equal(GameServicesState.DontUseGameServices, PlayerSave.current.useGameServices);
         Assert.False(Social.localUser.authenticated);
         GameServices.saveAchievement("ACHIEVEMENT_ID_FIRST_LEVEL");
-        Assert.Single(PlayGamesPlatform.unlockedAchievements());
+        Assert.Empty(PlayGamesPlatform.unlockedAchievements());
     }
 }

@@ -47,24 +47,4 @@ public class SoundTests
         Play.run("wait 2", "tap areaAim");
         Assert.False(move.isPlaying());
     }
-
-    [Fact]
-    public void finishLevelStopsTheSoundtrackAndTheNextLevelStartsIt()
-    {
-        Play.start();
-        Assert.True(AudioPlayer.soundtrackSource.isPlaying);
-        Play.run("tap areaMine", "wait 2", "tap button2", "tap button3", "wait 1", "tap back", "wait 2",
-            "tap areaAim", "wait 2", "tap rotator1", "tap rotator1", "tap rotator2", "tap rotator2", "wait 2", "tap back", "wait 2",
-            "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell01", "wait 2", "tap back", "wait 2",
-            "tap key", "tap slot1");
-        // Tap the door early in a track, so a soundtrack left on would still be playing after the tap.
-        while (AudioPlayer.soundtrackSource.time > 0.1f) GameConsole.frames(1);
-        Play.run("tap door");
-        Assert.Empty(LevelBase.openQuests);
-        Assert.False(AudioPlayer.soundtrackSource.isPlaying);
-        Assert.True(playing("portalEnter"));
-        Play.run("wait 3");
-        Assert.Equal(2, CameraControls.levelContainer.levelId);
-        Assert.True(AudioPlayer.soundtrackSource.isPlaying);
-    }
 }
