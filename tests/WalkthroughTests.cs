@@ -73,6 +73,11 @@ public class WalkthroughTests
         Assert.True(InGameUI.hintGlow.activeSelf);
         Play.run("wait 29");
         Assert.False(InGameUI.hintGlow.activeSelf);
+        // A level loaded after the clock has run past 60 s shows the glow from its own level time.
+        GameConsole.start(2);
+        Play.run("wait 62");
+        Assert.True(InGameUI.hintGlow.activeSelf);
+        Assert.True(InGameUI.hintGlow.GetComponent<Image>().color.a > 0.0f);
     }
 
     [Fact]
