@@ -158,5 +158,8 @@ public static class UiScenes
         ColorToggleExt colors = toggle.AddComponent<ColorToggleExt>();
         colors.NormalColor = new Color(1.0f, 1.0f, 1.0f, 0.5f);
         colors.PressedColor = Color.white;
+        button("signIn", root, 120, 120, 200, 100).GetComponent<Button>().onClick.AddListener(GameServices.LoginGooglePlay);
+        button("signOut", root, 360, 120, 200, 100).GetComponent<Button>().onClick.AddListener(GameServices.Logout);
+        button("achievements", root, 600, 120, 200, 100).GetComponent<Button>().onClick.AddListener(GameServices.showAchievementsUi);
     }
 }

@@ -5,6 +5,7 @@ using GooglePlayGames;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class SaveTests
@@ -172,5 +173,24 @@ public class SaveTests
         Assert.False(Social.localUser.authenticated);
         GameServices.saveAchievement("ACHIEVEMENT_ID_FIRST_LEVEL");
         Assert.Empty(PlayGamesPlatform.unlockedAchievements());
+    }
+
+    [Fact]
+    public void mainMenuSignOutIsKeptInTheSaveAndSignInTurnsServicesOnAgain()
+    {
+        string data = Directory.CreateTempSubdirectory().FullName;
+        resetServices();
+        Play.start(1, data);
+        SceneManager.LoadScene("MainMenu");
+        Play.run("wait 1", "tap signOut");
+        Assert.Equal(GameServicesState.DontUseGameServices, PlayerSave.current.useGameServices);
+        resetServices();
+        Play.start(1, data);
+        Assert.Equal(GameServicesState.DontUseGameServices, PlayerSave.current.useGameServices);
+        Assert.False(Social.localUser.authenticated);
+        SceneManager.LoadScene("MainMenu");
+        Play.run("wait 1", "tap signIn");
+        Assert.Equal(GameServicesState.UseGameServices, PlayerSave.current.useGameServices);
+        Assert.True(Social.localUser.authenticated);
     }
 }
