@@ -20,7 +20,12 @@ public class GeometryDecalTests
             target.AddComponent<MeshFilter>().sharedMesh = mesh;
             target.AddComponent<BoxCollider>().size = new Vector3(2, 0.1f, 2);
             if (decalTarget) target.AddComponent<DecalTarget>();
-            if (withDecal) decal = new GameObject("Decal", typeof(MeshFilter), typeof(GeometryDecal)).GetComponent<GeometryDecal>();
+            if (withDecal)
+            {
+                GameObject decalObject = new GameObject("Decal");
+                decalObject.AddComponent<MeshFilter>();
+                decal = decalObject.AddComponent<GeometryDecal>();
+            }
         });
         SceneManager.LoadScene("Decal");
         EngineLoop.frame(0.02f);

@@ -1,6 +1,8 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The example level played through its scenes and the frame loop with typed commands.</summary>
@@ -100,6 +102,32 @@ public class LevelFlowTests
         Assert.Equal(2, CameraControls.levelContainer.levelId);
         Assert.Equal(ads + 1, Ads.Advertisement.shownCount);
         Assert.True(AudioPlayer.soundtrackSource.isPlaying);
+    }
+
+    [Fact]
+    public void laserHitsTheClosedDoorAndRunsItsFullLengthOnceTheKeyOpensIt()
+    {
+        Play.start();
+        Element laser = element("laser");
+        Assert.Same(element("door"), laser.laserHit);
+        Assert.True(laser.laserHitEffect.activeSelf);
+        Play.run("tap pedestal", "tap slot1", "tap door", "wait 2");
+        Assert.Null(laser.laserHit);
+        Assert.False(laser.laserHitEffect.activeSelf);
+        Vector3 scale = laser.gameObject.transform.localScale;
+        Assert.Equal(20.0f / 100.0f * scale.y, scale.x, 4);
+    }
+
+    [Fact]
+    public void mainMenuToggleShowsItsPressedColourUntilTappedAgain()
+    {
+        Play.start();
+        SceneManager.LoadScene("MainMenu");
+        Play.run("wait 1", "tap toggle");
+        ColorToggleExt colors = GameObject.Find("toggle").GetComponent<ColorToggleExt>();
+        Assert.Equal(colors.PressedColor, colors.GetComponent<Image>().color);
+        Play.run("tap toggle");
+        Assert.Equal(colors.NormalColor, colors.GetComponent<Image>().color);
     }
 
     [Fact]

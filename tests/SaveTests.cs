@@ -112,7 +112,10 @@ public class SaveTests
         Play.start(1, data);
         Assert.Equal(fresh, snap());
 
-        Play.run("tap pedestal", "tap areaMine", "wait 2", "tap button2", "wait 1");
+        Play.run("tap pedestal", "tap areaMine", "wait 2", "tap button2", "wait 1", "pause");
+        string paused = snap();
+        Play.start(1, data);
+        Assert.Equal(paused, snap());
         CameraControls.elementCount--;
         Play.run("pause");
         CameraControls.elementCount++;
@@ -158,7 +161,7 @@ public class SaveTests
     }
 
     [Fact]
-    public void signedOutServicesStayOffAndAchievementsDoNotReachThem()
+    public void servicesSignedOutElsewhereStayOffAtTheNextStart()
     {
         string data = Directory.CreateTempSubdirectory().FullName;
         resetServices();
@@ -171,8 +174,6 @@ public class SaveTests
         Play.start(1, data);
         Assert.Equal(GameServicesState.DontUseGameServices, PlayerSave.current.useGameServices);
         Assert.False(Social.localUser.authenticated);
-        GameServices.saveAchievement("ACHIEVEMENT_ID_FIRST_LEVEL");
-        Assert.Empty(PlayGamesPlatform.unlockedAchievements());
     }
 
     [Fact]

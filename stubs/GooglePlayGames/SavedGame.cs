@@ -12,8 +12,8 @@ namespace GooglePlayGames.BasicApi.SavedGame
         AuthenticationError = -3
     }
 
-    /// <summary>How a commit over a saved game that changed since it was opened is settled: the longer
-    /// play time is kept.</summary>
+    /// <summary>The conflict strategy asked for; GameServices opens and commits one save at a time, so the
+    /// stand-in meets no conflict.</summary>
     public enum ConflictResolutionStrategy
     {
         UseLongestPlaytime
@@ -64,13 +64,12 @@ namespace GooglePlayGames.BasicApi.SavedGame
     internal class SavedGameMetadata : ISavedGameMetadata
     {
         public string filename;
-        public long version;
         public string description = "";
         public byte[] data = new byte[0];
         public TimeSpan TotalTimePlayed { get; set; }
     }
 
-    /// <summary>File format: version (long), play time seconds (double), description, data length, data.</summary>
+    /// <summary>File format: play time seconds (double), description, data length, data.</summary>
     internal class SavedGameClient : ISavedGameClient
     {
         private readonly Func<bool> ready;
@@ -92,7 +91,6 @@ namespace GooglePlayGames.BasicApi.SavedGame
                 return game;
             using (BinaryReader reader = new BinaryReader(File.OpenRead(path(filename))))
             {
-                game.version = reader.ReadInt64();
                 game.TotalTimePlayed = TimeSpan.FromSeconds(reader.ReadDouble());
                 game.description = reader.ReadString();
                 game.data = reader.ReadBytes(reader.ReadInt32());
@@ -120,10 +118,7 @@ namespace GooglePlayGames.BasicApi.SavedGame
             completedCallback(SavedGameRequestStatus.Success, ((SavedGameMetadata)metadata).data);
         }
 
-        /// <summary>
-        /// Writes the data. When the stored game was committed since this one was opened, the one with
-        /// the longer play time is kept (UseLongestPlaytime, the only strategy).
-        /// </summary>
+        /// <summary>Writes the data with the updated play time and description.</summary>
         public void CommitUpdate(ISavedGameMetadata metadata, SavedGameMetadataUpdate updateForMetadata, byte[] updatedBinaryData, Action<SavedGameRequestStatus, ISavedGameMetadata> callback)
         {
             if (!ready())
@@ -132,24 +127,16 @@ namespace GooglePlayGames.BasicApi.SavedGame
                 return;
             }
             SavedGameMetadata opened = (SavedGameMetadata)metadata;
-            SavedGameMetadata stored = load(opened.filename);
             SavedGameMetadata game = new SavedGameMetadata
             {
                 filename = opened.filename,
-                version = stored.version + 1,
                 TotalTimePlayed = updateForMetadata.playedTime ?? opened.TotalTimePlayed,
                 description = updateForMetadata.description ?? opened.description,
                 data = updatedBinaryData
             };
-            if (stored.version != opened.version && stored.TotalTimePlayed > game.TotalTimePlayed)
-            {
-                callback(SavedGameRequestStatus.Success, stored);
-                return;
-            }
             Directory.CreateDirectory(Path.GetDirectoryName(path(game.filename)));
             using (BinaryWriter writer = new BinaryWriter(File.Create(path(game.filename))))
             {
-                writer.Write(game.version);
                 writer.Write(game.TotalTimePlayed.TotalSeconds);
                 writer.Write(game.description);
                 writer.Write(game.data.Length);

@@ -22,10 +22,6 @@ namespace UnityEngine
             components.Add(new Transform { gameObject = this });
             register(this, EngineLoop.currentScene);
         }
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         /// <summary>An asset (a prefab placeholder): in no scene, never active.</summary>
         internal GameObject(string name, bool asset)
         {

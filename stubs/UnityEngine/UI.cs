@@ -44,17 +44,12 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>An on/off switch that flips on a pointer click or a submit.</summary>
-    public class Toggle : MonoBehaviour, IPointerClickHandler, ISubmitHandler
+    /// <summary>An on/off switch that flips on a pointer click.</summary>
+    public class Toggle : MonoBehaviour, IPointerClickHandler
     {
         public bool isOn { get; set; }
 
         public void OnPointerClick(PointerEventData eventData)
-        {
-            isOn = !isOn;
-        }
-
-        public void OnSubmit(BaseEventData eventData)
         {
             isOn = !isOn;
         }
