@@ -6,7 +6,8 @@ public class HelpGlow : MonoBehaviour {
     private float counter = 0;
 
     void Update () {
-        // Measured in level time, as CameraControls sets the hint timestamp. Zero until 30 seconds after it, then climbs to full in half a second.
+        // Measured in level time, as CameraControls sets the hint timestamp.
+        // Zero until 30 seconds after it, then climbs to full in half a second.
         float iconAppearTimeAfterHintShown = Mathf.Clamp01((LevelTime.time - CameraControls.hintHintTimestamp) * 2 - 60f);
         // Fades out during the second before 90 seconds after the timestamp.
         float iconFadeOutTimeAfterAppear = 1 - Mathf.Clamp01(LevelTime.time - CameraControls.hintHintTimestamp - 90 + 1);

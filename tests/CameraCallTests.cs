@@ -9,9 +9,8 @@ using Xunit;
 /// </summary>
 public class CameraCallTests
 {
-    static Element el(string name) => CameraControls.elements.Take(CameraControls.elementCount).First(e => e.name == name);
     static Vector3 camPos => GameObject.Find("Main Camera").transform.position;
-    static float from(string name) => Vector3.Distance(camPos, el(name).gameObject.transform.position);
+    static float from(string name) => Vector3.Distance(camPos, Play.element(name).gameObject.transform.position);
     static string top => CameraControls.getCurrentCamera().name;
     static string[] marked() => Object.FindObjectsOfType<Renderer>().Where(r => r.sharedMaterial != null && r.sharedMaterial.name == "PFakeFocus")
         .Select(r => r.gameObject.name).OrderBy(n => n, System.StringComparer.Ordinal).ToArray();
@@ -21,7 +20,7 @@ public class CameraCallTests
     {
         Play.start();
         GameConsole.wait(3);
-        CameraControls.showActionCamera(el("camAim"), 1.0f);
+        CameraControls.showActionCamera(Play.element("camAim"), 1.0f);
         GameConsole.wait(0.2f);
         Assert.True(from("camAim") < 0.01f);
         Assert.True(InGameUI.actionCameraFrame.activeSelf);
@@ -39,7 +38,7 @@ public class CameraCallTests
     {
         Play.start();
         Play.run("tap areaMine", "wait 2");
-        CameraControls.replaceCamera(el("camAim"));
+        CameraControls.replaceCamera(Play.element("camAim"));
         GameConsole.wait(2);
         Assert.Equal(2, CameraControls.cameraStack.Count);
         Assert.True(from("camAim") < 0.05f);
@@ -89,7 +88,7 @@ public class CameraCallTests
         Play.start();
         Play.run("tap areaMine", "wait 2");
         CameraControls.limitCameraStackFromHere();
-        CameraControls.pushCamera(el("camAim"));
+        CameraControls.pushCamera(Play.element("camAim"));
         Play.run("wait 2", "tap back", "wait 2");
         Assert.Equal("camMine", top);
         Play.run("tap back", "wait 2");
@@ -111,7 +110,7 @@ public class CameraCallTests
             Assert.True(CameraControls.takeItem(StandInLevel.Items.Key, false));
         }
         Assert.False(CameraControls.takeItem(StandInLevel.Items.Key));
-        Assert.True(el("key").visible);
+        Assert.True(Play.element("key").visible);
         GameConsole.wait(0.3f);
         Assert.All(CameraControls.inventory, item => Assert.True(item.gameObject.transform.parent.localScale.x > 1.1f));
         GameConsole.wait(1);

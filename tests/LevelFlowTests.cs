@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,11 +14,6 @@ public class LevelFlowTests
         "tap areaCubes", "wait 2", "tap cell11", "wait 1", "tap cell01", "wait 2", "tap back", "wait 2"
     };
 
-    private static Element element(string name)
-    {
-        return Array.Find(CameraControls.elements, e => e != null && e.name == name);
-    }
-
     private static CameraControls.EscapeCamera top()
     {
         return CameraControls.cameraStack[CameraControls.cameraStack.Count - 1];
@@ -29,7 +23,7 @@ public class LevelFlowTests
     public void areasPushCamerasBackPopsToTheLockDragTurnsAndTapsStayInTheCameraGroup()
     {
         Play.start();
-        Element button2 = element("mine.button2");
+        Element button2 = Play.element("mine.button2");
         // Turned to its limit the start camera sees the mine, but button2 (group 2) is not in its group 1.
         Play.run("drag 360 640 700 640");
         Assert.Equal(-50.0f, top().axisX);
@@ -70,11 +64,11 @@ public class LevelFlowTests
         Play.run("tap note");
 
         Play.run("tap jar", "wait 1");
-        Assert.False(element("jar").usable);
+        Assert.False(Play.element("jar").usable);
         Assert.Equal(1, PlayerSave.current.allBreakablesOnLevel[0]);
-        float lidStamp = element("jar.lid").stamp;
+        float lidStamp = Play.element("jar.lid").stamp;
         Play.run("tap jar");
-        Assert.Equal(lidStamp, element("jar.lid").stamp);
+        Assert.Equal(lidStamp, Play.element("jar.lid").stamp);
 
         // The pedestal forwards ("fw") to the key, which goes to the first slot.
         Play.run("tap pedestal");
@@ -108,8 +102,8 @@ public class LevelFlowTests
     public void laserHitsTheClosedDoorAndRunsItsFullLengthOnceTheKeyOpensIt()
     {
         Play.start();
-        Element laser = element("laser");
-        Assert.Same(element("door"), laser.laserHit);
+        Element laser = Play.element("laser");
+        Assert.Same(Play.element("door"), laser.laserHit);
         Assert.True(laser.laserHitEffect.activeSelf);
         Play.run("tap pedestal", "tap slot1", "tap door", "wait 2");
         Assert.Null(laser.laserHit);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -16,6 +17,12 @@ static class Play
         string refused = GameConsole.start(levelId);
         GameConsole.wait(3);
         return refused;
+    }
+
+    /// <summary>The running level's registered element of that name.</summary>
+    public static Element element(string name)
+    {
+        return CameraControls.elements.Take(CameraControls.elementCount).First(e => e.name == name);
     }
 
     public static void run(params string[] lines)

@@ -1,15 +1,9 @@
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The example level's three puzzles, played through the frame loop, and the rules they rest on.</summary>
 public class PuzzleTests
 {
-    private static Element el(string name)
-    {
-        return CameraControls.elements.Take(CameraControls.elementCount).First(e => e.name == name);
-    }
-
     private static bool open(string quest)
     {
         return LevelBase.openQuests.Contains(quest);
@@ -18,7 +12,7 @@ public class PuzzleTests
     /// <summary>True when the cube sits in the cell (the puzzle drops a cube within 0.1 of it).</summary>
     private static bool seated(string cube, string cell)
     {
-        return Vector3.Distance(el(cube).gameObject.transform.position, el(cell).gameObject.transform.position) < 0.15f;
+        return Vector3.Distance(Play.element(cube).gameObject.transform.position, Play.element(cell).gameObject.transform.position) < 0.15f;
     }
 
     [Fact]
@@ -54,8 +48,8 @@ public class PuzzleTests
     public void minePipeWithMoreAdjacentButtonsThanLightsShowsOff()
     {
         Play.start();
-        Element[] buttons = { el("mine.button1"), el("mine.button2"), el("mine.button3") };
-        Element[] pipe = { el("mine.pipeA1"), el("mine.pipeA2") };
+        Element[] buttons = { Play.element("mine.button1"), Play.element("mine.button2"), Play.element("mine.button3") };
+        Element[] pipe = { Play.element("mine.pipeA1"), Play.element("mine.pipeA2") };
         MinePuzzle puzzle = new MinePuzzle(buttons, new[] { pipe }, 10.0f);
         foreach (Element button in buttons)
         {
@@ -75,7 +69,7 @@ public class PuzzleTests
     public void rotatorCountsOnlyWithinTheAimCosine()
     {
         Play.start();
-        Element rotator = el("aim.rotator1"), capsule = el("aim.capsule1");
+        Element rotator = Play.element("aim.rotator1"), capsule = Play.element("aim.capsule1");
         rotator.current = 0.5f + 10.0f / 360.0f;
         GameConsole.wait(1.5f);
         Assert.Equal(0.0f, capsule.current);

@@ -24,7 +24,7 @@ public class SoundTests
     {
         Play.start();
         Play.run("tap areaAim", "wait 2");
-        Sound slide = CameraControls.elements.First(e => e.name == "aim.rotator1").soundSlide;
+        Sound slide = Play.element("aim.rotator1").soundSlide;
         Assert.False(slide.isPlaying());
         Play.run("tap rotator1");
         Assert.True(slide.isPlaying());
