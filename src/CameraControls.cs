@@ -1163,7 +1163,7 @@ public class CameraControls : MonoBehaviour
                 overridePush.via[0].gameObject.transform.position,
                 overridePush.via[0].gameObject.transform.rotation * Quaternion.Euler(0.0f, -90.0f, 0.0f),
                 escapeCamera.reference.gameObject.transform.position,
-                escapeCamera.reference.gameObject.transform.rotation);
+                escapeCamera.reference.gameObject.transform.rotation * Quaternion.Euler(0.0f, -90.0f, 0.0f));
 
             for (int i = 0; i < overridePush.via.Length - 1; ++i)
             {
@@ -1270,7 +1270,7 @@ public class CameraControls : MonoBehaviour
             endSegment.positionC = endSegment.positionB = endSegment.positionA = position;
             endSegment.rotationC = endSegment.rotationB = endSegment.rotationA = rotation;
             endSegment.length = 0.0f;
-            cameraAnimationSegments.Add(segment);
+            cameraAnimationSegments.Add(endSegment);
         }
         else
         {
@@ -1366,7 +1366,7 @@ public class CameraControls : MonoBehaviour
     private static ObjectFrame sampleFrame(ObjectFrame[] frames, float samplePosition)
     {
         float t = Mathf.Clamp01(samplePosition);
-        float floatIndexSample = frames.Length * t;
+        float floatIndexSample = (frames.Length - 1) * t;
         int firstIndexSample = (int)floatIndexSample + 1 >= frames.Length ? frames.Length - 1 : (int)floatIndexSample;
         int secondIndexSample = firstIndexSample + 1 >= frames.Length ? firstIndexSample : firstIndexSample + 1;
         float sampleT = floatIndexSample - firstIndexSample;

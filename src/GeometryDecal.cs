@@ -40,8 +40,8 @@ public partial class GeometryDecal : MonoBehaviour {
     }
 
     /// <summary>
-    /// Shared static buffers avoid allocation per rebuild; a result beyond 32000 vertices overruns
-    /// them.
+    /// Shared static buffers avoid allocation per rebuild; they double when a triangle's clip could
+    /// pass their end.
     /// </summary>
     private static Vector3[] decalVertices = new Vector3[MAXIMUM_DECAL_BASE];
     private static Vector2[] decalUvs = new Vector2[MAXIMUM_DECAL_BASE];
@@ -78,6 +78,11 @@ public partial class GeometryDecal : MonoBehaviour {
             // centred on the origin.
             Matrix4x4 worldToLocalMatrix = decalContainer.transform.worldToLocalMatrix * obj.transform.localToWorldMatrix;
             for (int i = 0; i < triangles.Length; i += 3) {
+                if (count + cropped.Length * 3 > decalVertices.Length) {
+                    System.Array.Resize(ref decalVertices, decalVertices.Length * 2);
+                    System.Array.Resize(ref decalUvs, decalUvs.Length * 2);
+                    System.Array.Resize(ref decalTriangles, decalTriangles.Length * 2);
+                }
                 Vector3[] triangleVertices = new Vector3[]{
                 worldToLocalMatrix.MultiplyPoint3x4(vertices[triangles[i + 0]]),
                 worldToLocalMatrix.MultiplyPoint3x4(vertices[triangles[i + 1]]),
