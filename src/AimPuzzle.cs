@@ -97,7 +97,7 @@ public class AimPuzzle
         // rotators
         if (rotators == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -111,7 +111,7 @@ public class AimPuzzle
         // capsules
         if (capsules == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -125,7 +125,7 @@ public class AimPuzzle
         // capsulesHeight
         if (capsulesHeight == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -139,7 +139,7 @@ public class AimPuzzle
         // focusCount
         if (focusCount == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {

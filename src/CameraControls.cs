@@ -538,7 +538,7 @@ public class CameraControls : MonoBehaviour
         GameObject levelObject = GameObject.FindWithTag("Level");
         // An inactive copy of the whole level taken before any state changes, named
         // WalkthroughClone.
-        hiddenClone = (GameObject)GameObject.Instantiate(levelObject);
+        hiddenClone = GameObject.Instantiate(levelObject);
         hiddenClone.name = "WalkthroughClone";
         hiddenClone.SetActive(false);
         
@@ -816,7 +816,7 @@ public class CameraControls : MonoBehaviour
                 Element sceneItem = LevelBase.itemAltObjects[inventoryIndex];
                 
 
-                GameObject clone = (GameObject)GameObject.Instantiate(sceneItem.gameObject, sceneItem.gameObject.transform.parent, true);
+                GameObject clone = GameObject.Instantiate(sceneItem.gameObject, sceneItem.gameObject.transform.parent, true);
                 clone.SetActive(true);
                 clone.transform.SetParent(layerItemSlotObject.transform, true);
                 clone.layer = LayerMask.NameToLayer("Item");
@@ -965,7 +965,7 @@ public class CameraControls : MonoBehaviour
         // Bounding sphere uses local mesh bounds; Update scales the item so this radius maps to
         // 0.5.
         item.boundingSphere = new BoundingSphere(meshBounds.center, meshBounds.extents.magnitude);
-        item.gameObject = (GameObject)UnityEngine.Object.Instantiate(sceneItem.gameObject, sceneItem.gameObject.transform.parent, true);
+        item.gameObject = UnityEngine.Object.Instantiate(sceneItem.gameObject, sceneItem.gameObject.transform.parent, true);
         item.gameObject.transform.localPosition = sceneItem.gameObject.transform.localPosition;
         item.gameObject.transform.localRotation = sceneItem.gameObject.transform.localRotation;
         item.gameObject.transform.localScale = sceneItem.gameObject.transform.localScale;
@@ -2738,7 +2738,7 @@ public class CameraControls : MonoBehaviour
 
         // FOV follows aspect: 90 at 1:2 or narrower, 82 at 9:16, 76 at 3:4 or wider, with linear
         // blends between.
-        float aspect = (float)Screen.width / (float)Screen.height;
+        float aspect = (float)Screen.width / Screen.height;
         float fieldOfView = 82.0f;
         if (aspect >= 0.75f)
         {
@@ -3059,7 +3059,7 @@ public class CameraControls : MonoBehaviour
                 Rect cellRect = new Rect(screenRect.width / 5.0f * column + screenRect.x, screenRect.height / 5.0f * row + screenRect.y, screenRect.width / 5.0f, screenRect.height / 5.0f);
                 // 24 cells show cameras and the last one pages forward through elements named
                 // "cam".
-                int pageCount = (int)Mathf.Ceil((float)debugCameraElements.Length / (float)(debugCameras.Length - 1));
+                int pageCount = (int)Mathf.Ceil((float)debugCameraElements.Length / (debugCameras.Length - 1));
                 int elementIndex = i + (debugScrollOffset % pageCount) * (debugCameras.Length - 1);
                 if (i == debugCameras.Length - 1)
                 {

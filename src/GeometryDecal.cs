@@ -176,7 +176,7 @@ public partial class GeometryDecal : MonoBehaviour {
                     }
                     // The clipped points are ordered by angle about their centroid so they form a
                     // convex polygon.
-                    middle /= (float)triangleMeshLocalCount;
+                    middle /= triangleMeshLocalCount;
                     for (int j = 0; j < triangleMeshLocalCount; ++j) {
                         scores[j] = Mathf.Atan2(cropped[j].x - middle.x, cropped[j].z - middle.z);
                     }

@@ -68,7 +68,7 @@ public class MinePuzzle
             // division by zero.
             if (lights[l].Length >= 2)
             {
-                this.lightsMid[l] = (mid / (float)(lights[l].Length));
+                this.lightsMid[l] = mid / lights[l].Length;
             }
             else
             {
@@ -180,7 +180,7 @@ public class MinePuzzle
         // buttons
         if (buttons == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -194,7 +194,7 @@ public class MinePuzzle
         // lights
         if (lights == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -212,7 +212,7 @@ public class MinePuzzle
         // lightsMid
         if (lightsMid == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -226,7 +226,7 @@ public class MinePuzzle
         // selections
         if (selections == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
@@ -240,7 +240,7 @@ public class MinePuzzle
         // solutions
         if (solutions == null)
         {
-            writer.Write((int)-1);
+            writer.Write(-1);
         }
         else
         {
