@@ -37,7 +37,7 @@ public class AdjacentCubesPuzzle
 
 	DentedState state;
 
-	Hotspot[] hotspots7;
+	Hotspot[] dialHotspots;
 
 	public AdjacentCubesPuzzle(Element[,] grid, Element[,] selects, Element[] buttons, Element[] rotators, int[,] layout)
 	{
@@ -67,7 +67,7 @@ public class AdjacentCubesPuzzle
 		counts = new int[buttons.Length];
 
 		// The six hotspots match dial positions 0 to 5 used for the counts.
-		hotspots7 = LevelBase.regularHotspots(6);
+		dialHotspots = LevelBase.regularHotspots(6);
 	}
 
 	/// <summary>
@@ -172,11 +172,11 @@ public class AdjacentCubesPuzzle
 		adjacents = new List<int>[adjacentLength];
 		for (int i = 0; i < adjacentLength; i++)
 		{
-			int csLength = reader.ReadInt32();
-			Debug.Log("L2 " + csLength);
+			int listLength = reader.ReadInt32();
+			Debug.Log("L2 " + listLength);
 
 			adjacents[i] = new List<int>();
-			for (int j = 0; j < csLength; j++)
+			for (int j = 0; j < listLength; j++)
 			{
 				adjacents[i].Add(reader.ReadInt32());
 			}
@@ -458,13 +458,13 @@ public class AdjacentCubesPuzzle
 					int count = counts[i];
 					// Counts of 5 or more all show on the last dial position. Index 5 is the
 					// highest of the six hotspots.
-					int tmp = count <= 4 ? count : 5;
-					int rendered = LevelBase.selectedHotspot(rotators[i], hotspots7);
-					if (rendered != tmp)
+					int targetHotspot = count <= 4 ? count : 5;
+					int rendered = LevelBase.selectedHotspot(rotators[i], dialHotspots);
+					if (rendered != targetHotspot)
 					{
 						animating = true;
 					}
-					LevelBase.moveTowardsHotspot(rotators[i], hotspots7[tmp], LevelTime.deltaTime * 1);
+					LevelBase.moveTowardsHotspot(rotators[i], dialHotspots[targetHotspot], LevelTime.deltaTime * 1);
 				}
 			}
 
@@ -561,16 +561,16 @@ public class AdjacentCubesPuzzle
 		for (int i = 0; i < adjacents.Count; i++)
 		{
 			int c1 = adjacents[i];
-			bool failed = false;
+			bool alreadyCounted = false;
 			for (int j = 0; j < counted.Count; j++)
 			{
 				int c2 = counted[j];
 				if (c2 == c1)
 				{
-					failed = true;
+					alreadyCounted = true;
 				}
 			}
-			if (!failed)
+			if (!alreadyCounted)
 			{
 				counted.Add(c1);
 				count++;

@@ -213,8 +213,8 @@ public class AimPuzzle
                         // project the offset onto the rotator's local plane
                         Vector3 offsetRD = Vector3.ProjectOnPlane(offset, rotators[ri].gameObject.transform.forward).normalized;
 
-                        // calculate the angle between the projected offset and the selecter's local right direction
-                        float angle = Vector3.Dot(offsetRD, -rotators[ri].gameObject.transform.right);
+                        // calculate the cosine of the angle between the projected offset and the selecter's local right direction
+                        float cosAngle = Vector3.Dot(offsetRD, -rotators[ri].gameObject.transform.right);
 
                         // debug
                         Debug.DrawRay(rotators[ri].gameObject.transform.position, offsetRD * 1.5f, Color.blue);
@@ -223,7 +223,7 @@ public class AimPuzzle
                         // The dot product is the cosine of the angle between the rotator's aim and
                         // the capsule direction. A value above 0.987 accepts roughly 9 degrees of
                         // deviation either way.
-                        if (angle > 0.987f)      // 0.999 -> 2.568 deg; 0.993 -> 6.70 deg; 0.987 -> 9.25 deg
+                        if (cosAngle > 0.987f)      // 0.999 -> 2.568 deg; 0.993 -> 6.70 deg; 0.987 -> 9.25 deg
                         {
                             // count capsules under the rotator
                             this.focusCount[ci]++;

@@ -298,12 +298,12 @@ public class CameraControls : MonoBehaviour
             Debug.Log("Save level file version mismatch disk: v" + versionLevelSystem + " engine v" + LEVEL_SAVE_VERSION);
             return false;
         }
-        int levelSystemLevel = reader.ReadInt32();
+        int versionLevel = reader.ReadInt32();
         // Passing -1 skips the per-level version check, but the following line still indexes
         // levelDelegates with it.
-        if (levelIdCheck != -1 && levelSystemLevel != levelDelegates[levelIdCheck - 1].saveVersion)
+        if (levelIdCheck != -1 && versionLevel != levelDelegates[levelIdCheck - 1].saveVersion)
         {
-            Debug.Log("Save level file version mismatch disk: v" + levelSystemLevel + " engine v" + levelDelegates[levelIdCheck - 1].saveVersion);
+            Debug.Log("Save level file version mismatch disk: v" + versionLevel + " engine v" + levelDelegates[levelIdCheck - 1].saveVersion);
             return false;
         }
         // Load delegate runs before the common data so it consumes exactly the bytes the level's
@@ -420,15 +420,15 @@ public class CameraControls : MonoBehaviour
 
         newCamera.recenter = reader.ReadBoolean();
         newCamera.reference = elements[reader.ReadInt32()];
-        int viaBackSize = reader.ReadInt32();
-        newCamera.via = new Element[viaBackSize];
-        for (int i = 0; i < viaBackSize; i++)
+        int viaSize = reader.ReadInt32();
+        newCamera.via = new Element[viaSize];
+        for (int i = 0; i < viaSize; i++)
         {
             newCamera.via[i] = elements[reader.ReadInt32()];
         }
-        int viaBackBackSize = reader.ReadInt32();
-        newCamera.viaBack = new Element[viaBackBackSize];
-        for (int i = 0; i < viaBackBackSize; i++)
+        int viaBackSize = reader.ReadInt32();
+        newCamera.viaBack = new Element[viaBackSize];
+        for (int i = 0; i < viaBackSize; i++)
         {
             newCamera.viaBack[i] = elements[reader.ReadInt32()];
         }
@@ -2440,8 +2440,8 @@ public class CameraControls : MonoBehaviour
                 }
                 cameraStack.Add(escapeCamera);
                 rotationHintTimestamp = -100.0f;
-                currentPosition = originalPosition2 = transform.position;
-                currentRotation = originalRotation2 = transform.rotation;
+                currentPosition = transitionStartPosition = transform.position;
+                currentRotation = transitionStartRotation = transform.rotation;
                 currentVia = 0;
                 currentVelocity = 0.0f;
                 currentTime = 0.0f;
@@ -2475,8 +2475,8 @@ public class CameraControls : MonoBehaviour
                     }
                     escapeCamera.via[escapeCamera.via.Length - 1] = escapeCamera.reference;
                     rotationHintTimestamp = -100.0f;
-                    currentPosition = originalPosition2 = transform.position;
-                    currentRotation = originalRotation2 = transform.rotation;
+                    currentPosition = transitionStartPosition = transform.position;
+                    currentRotation = transitionStartRotation = transform.rotation;
                     currentVia = 0;
                     currentVelocity = 0.0f;
                     currentTime = 0.0f;
@@ -2522,7 +2522,7 @@ public class CameraControls : MonoBehaviour
             int viaIndex = 0;
             // Splits the transition among path legs by their share of total keyframe distance; the
             // last leg takes any leftover progress.
-            viaPercentBuffer[0] = calculateCameraKeyframeDistance(originalPosition2, originalRotation2,
+            viaPercentBuffer[0] = calculateCameraKeyframeDistance(transitionStartPosition, transitionStartRotation,
                 escapeCamera.via[0].gameObject.transform.position,
                 escapeCamera.via[0].gameObject.transform.rotation * Quaternion.Euler(0.0f, -90.0f, 0.0f));
             float totalDistance = viaPercentBuffer[0];
@@ -2818,8 +2818,8 @@ public class CameraControls : MonoBehaviour
     /// Stack entries at or below this count cannot be popped; 1 keeps the first camera.
     /// </summary>
     public static int cameraStackLockIndex = 1;
-    private static Vector3 originalPosition2 = Vector3.zero;
-    private static Quaternion originalRotation2 = Quaternion.identity;
+    private static Vector3 transitionStartPosition = Vector3.zero;
+    private static Quaternion transitionStartRotation = Quaternion.identity;
     private static Vector3 currentPosition = Vector3.zero;
     private static Quaternion currentRotation = Quaternion.identity;
     private static int currentVia = -1;

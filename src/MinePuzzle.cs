@@ -153,17 +153,17 @@ public class MinePuzzle
 
         distAdjMin = reader.ReadSingle();
 
-        int l1 = reader.ReadInt32();
-        Debug.Log("L " + l1);
+        int adjacentLength = reader.ReadInt32();
+        Debug.Log("L " + adjacentLength);
         // Adjacency is replaced outright rather than filled in place, so its saved length decides
         // the new array size.
-        adjacents = new List<int>[l1];
-        for (int l = 0; l < l1; l++)
+        adjacents = new List<int>[adjacentLength];
+        for (int l = 0; l < adjacentLength; l++)
         {
-            int l2 = reader.ReadInt32();
-            Debug.Log("L2 " + l2);
+            int listLength = reader.ReadInt32();
+            Debug.Log("L2 " + listLength);
             adjacents[l] = new List<int>();
-            for (int j = 0; j < l2; j++)
+            for (int j = 0; j < listLength; j++)
             {
                 adjacents[l].Add(reader.ReadInt32());
             }
