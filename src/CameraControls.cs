@@ -577,8 +577,7 @@ public class CameraControls : MonoBehaviour
                     if (findRenderer != null && findRenderer.sharedMaterial.name == "PWater")
                     {
                         uint wantedColorHex = waterColors[levelNumber-1];
-                        Color32 wantedColor32 = UnityUtils.hexToColor32(wantedColorHex);
-                        Color wantedColor = new Color32(wantedColor32.r, wantedColor32.g, wantedColor32.b, wantedColor32.a);
+                        Color wantedColor = UnityUtils.hexToColor32(wantedColorHex);
                         // Setting .material instantiates a per-renderer copy, so the shared water
                         // material is not modified.
                         findRenderer.material.SetColor("_TintColor", wantedColor);
@@ -1226,9 +1225,7 @@ public class CameraControls : MonoBehaviour
         float t = Mathf.Clamp01(segment.length == 0.0f ? 0.0f : (amountMoved - segmentStartPosition) / segment.length);
 
         // Quadratic Bezier with B as control point.
-        Vector3 position = (1 - t) * (1 - t) * segment.positionA + 2.0f * t * (1 - t) * segment.positionB + t * t * segment.positionC;
-
-        return position;
+        return (1 - t) * (1 - t) * segment.positionA + 2.0f * t * (1 - t) * segment.positionB + t * t * segment.positionC;
     }
     
     private static Quaternion rotationForPlaybackTime(float amountMoved)
@@ -1239,9 +1236,7 @@ public class CameraControls : MonoBehaviour
         
         float t = Mathf.Clamp01(segment.length == 0.0f ? 0.0f : (amountMoved - segmentStartPosition) / segment.length);
         
-        Quaternion rotation = Quaternion.Lerp(segment.rotationA, segment.rotationC, t * t);
-
-        return rotation;
+        return Quaternion.Lerp(segment.rotationA, segment.rotationC, t * t);
     }
 
     /// <summary>
@@ -1370,13 +1365,12 @@ public class CameraControls : MonoBehaviour
         int firstIndexSample = (int)floatIndexSample + 1 >= frames.Length ? frames.Length - 1 : (int)floatIndexSample;
         int secondIndexSample = firstIndexSample + 1 >= frames.Length ? firstIndexSample : firstIndexSample + 1;
         float sampleT = floatIndexSample - firstIndexSample;
-        ObjectFrame sampledFrame = new ObjectFrame()
+        return new ObjectFrame()
         {
             position = Vector3.Lerp(frames[firstIndexSample].position, frames[secondIndexSample].position, sampleT),
             rotation = Quaternion.Lerp(frames[firstIndexSample].rotation, frames[secondIndexSample].rotation, sampleT),
             scale = Vector3.Lerp(frames[firstIndexSample].scale, frames[secondIndexSample].scale, sampleT)   
         };
-        return sampledFrame;
     }
 
     public static Element setElementAxis(Element element, Vector3 axis, RepeatMode repeatMode = RepeatMode.Repeat, float min = float.NaN, float max = float.NaN)
