@@ -911,7 +911,7 @@ public class CameraControls : MonoBehaviour
 
         if (notesCollected == Menu.levelMapping[2].Length*3)
         {
-            GameServices.saveAchievement("ACHIEVEMENT_ID_ALL_NOTES");
+            GameServices.saveAchievement(GameServices.achievementAllNotes);
         }
     }
 
